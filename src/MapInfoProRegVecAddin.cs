@@ -28,7 +28,7 @@ namespace RegisterVector
         {
             ThisApplication.CallMapBasicSubroutine("GetOpenTables");
 
-            var windowfound = MapInfoApplication.Windows.Any(wi => wi.WindowType == WindowType.Map);             // is there an open map to display ?
+            var windowfound = MapInfoApplication.Windows.Any(wi => wi.WindowType == WindowType.Mapper);             // is there an open map to display ?
 
             // The dialog needs at least one listed table and an open map window; otherwise only
             // the message shows.
