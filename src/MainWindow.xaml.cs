@@ -366,8 +366,8 @@ namespace RegisterVector
             int pointDropped;
             if (this._frontWindow == this._controlWindowId)
             {
-                // The counter rises on every drop, including one that replaces a selected point,
-                // so it counts drops rather than distinct points.
+                // The counter rises here; below, a drop that replaces a selected point lowers it
+                // again, so it counts points rather than drops.
                 ++this._cntrPointsDropped;
                 pointDropped = this._cntrPointsDropped;
                 bIsControl = true;
@@ -392,9 +392,15 @@ namespace RegisterVector
             if (this._isPointSelected)
             {
                 if (bIsControl && this._selectedPoint[0] == 'C')
+                {
                     pointDropped = Convert.ToInt32(this._selectedPoint[1].ToString());
+                    --this._cntrPointsDropped;
+                }
                 else if (!bIsControl && this._selectedPoint[0] == 'R')
+                {
                     pointDropped = Convert.ToInt32(this._selectedPoint[1].ToString());
+                    --this._refPointsDropped;
+                }
             }
             // A drop enables only the text boxes of its own row.
             if (bIsControl)
@@ -457,8 +463,8 @@ namespace RegisterVector
                 }
             }
             this.UpdateMapPoints(bIsControl, pointDropped, xValue, yValue);
-            // Finish turns on once each counter has reached two.
-            if (this._cntrPointsDropped < 2 || this._refPointsDropped < 2)
+            // Finish turns on once each map has its three points.
+            if (this._cntrPointsDropped < 3 || this._refPointsDropped < 3)
                 return;
             this.ButtonFinish.IsEnabled = true;
         }

@@ -46,11 +46,12 @@ namespace RegisterVector
         }
 
         /// <summary>
-        /// Appends without clearing earlier entries; a size above tables.Length throws
-        /// IndexOutOfRangeException.
+        /// Replaces the list with the tables handed over, so each hand-over lists them once; a
+        /// size above tables.Length throws IndexOutOfRangeException.
         /// </summary>
         public void GetOpenTables(string[] tables, int size)
         {
+            OpenTables.Clear();
             for (var i = 0; i < size; i++)
             {
                 OpenTables.Add(tables[i]);

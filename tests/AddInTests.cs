@@ -22,12 +22,14 @@ namespace RegisterVector.Tests
         }
 
         [Fact]
-        public void TheHandOverFillsTheTableList()
+        public void EachHandOverListsTheOpenTablesOnce()
         {
             var addIn = new MapInfoProRegVecAddIn();
             addIn.Initialize(new StandInHost(), "RegisterVector.mbx");
             var tables = new[] { "Parcels", "Roads" };
 
+            // ShowMainWindow has the mbx hand the tables over each time it is run.
+            addIn.GetOpenTables(tables, tables.Length);
             addIn.GetOpenTables(tables, tables.Length);
 
             Assert.Equal(tables, addIn.OpenTables);
