@@ -84,9 +84,9 @@ namespace RegisterVector
             get => this._controlX1Text;
             set
             {
-                // String inequality here is ordinal, so "1" and "1.0" count as different values
+                // String equality here is ordinal, so "1" and "1.0" count as different values
                 // and raise PropertyChanged.
-                if (!(value != this._controlX1Text))
+                if (value == this._controlX1Text)
                     return;
                 this._controlX1Text = value;
                 this.OnPropertyChanged(nameof(ControlX1Text));
@@ -98,7 +98,7 @@ namespace RegisterVector
             get => this._controlX2Text;
             set
             {
-                if (!(value != this._controlX2Text))
+                if (value == this._controlX2Text)
                     return;
                 this._controlX2Text = value;
                 this.OnPropertyChanged(nameof(ControlX2Text));
@@ -110,7 +110,7 @@ namespace RegisterVector
             get => this._controlX3Text;
             set
             {
-                if (!(value != this._controlX3Text))
+                if (value == this._controlX3Text)
                     return;
                 this._controlX3Text = value;
                 this.OnPropertyChanged(nameof(ControlX3Text));
@@ -122,7 +122,7 @@ namespace RegisterVector
             get => this._controlY1Text;
             set
             {
-                if (!(value != this._controlY1Text))
+                if (value == this._controlY1Text)
                     return;
                 this._controlY1Text = value;
                 this.OnPropertyChanged(nameof(ControlY1Text));
@@ -134,7 +134,7 @@ namespace RegisterVector
             get => this._controlY2Text;
             set
             {
-                if (!(value != this._controlY2Text))
+                if (value == this._controlY2Text)
                     return;
                 this._controlY2Text = value;
                 this.OnPropertyChanged(nameof(ControlY2Text));
@@ -146,7 +146,7 @@ namespace RegisterVector
             get => this._controlY3Text;
             set
             {
-                if (!(value != this._controlY3Text))
+                if (value == this._controlY3Text)
                     return;
                 this._controlY3Text = value;
                 this.OnPropertyChanged(nameof(ControlY3Text));
@@ -158,7 +158,7 @@ namespace RegisterVector
             get => this._refX1Text;
             set
             {
-                if (!(value != this._refX1Text))
+                if (value == this._refX1Text)
                     return;
                 this._refX1Text = value;
                 this.OnPropertyChanged(nameof(RefX1Text));
@@ -170,7 +170,7 @@ namespace RegisterVector
             get => this._refX2Text;
             set
             {
-                if (!(value != this._refX2Text))
+                if (value == this._refX2Text)
                     return;
                 this._refX2Text = value;
                 this.OnPropertyChanged(nameof(RefX2Text));
@@ -182,7 +182,7 @@ namespace RegisterVector
             get => this._refX3Text;
             set
             {
-                if (!(value != this._refX3Text))
+                if (value == this._refX3Text)
                     return;
                 this._refX3Text = value;
                 this.OnPropertyChanged(nameof(RefX3Text));
@@ -194,7 +194,7 @@ namespace RegisterVector
             get => this._refY1Text;
             set
             {
-                if (!(value != this._refY1Text))
+                if (value == this._refY1Text)
                     return;
                 this._refY1Text = value;
                 this.OnPropertyChanged(nameof(RefY1Text));
@@ -206,7 +206,7 @@ namespace RegisterVector
             get => this._refY2Text;
             set
             {
-                if (!(value != this._refY2Text))
+                if (value == this._refY2Text)
                     return;
                 this._refY2Text = value;
                 this.OnPropertyChanged(nameof(RefY2Text));
@@ -218,7 +218,7 @@ namespace RegisterVector
             get => this._refY3Text;
             set
             {
-                if (!(value != this._refY3Text))
+                if (value == this._refY3Text)
                     return;
                 this._refY3Text = value;
                 this.OnPropertyChanged(nameof(RefY3Text));
@@ -235,9 +235,9 @@ namespace RegisterVector
             this._mapInfoEvents = mapInfoEvents;
             this._addIn = addIn;
             // Both handlers are removed again in MainWindow_Closing.
-            this._mapInfoEvents.SelectionChanged += new EventHandler<MapInfo.Types.SelectionChangedEventArgs>(this.mapInfoEvents_SelectionChanged);
-            this._mapInfoEvents.MapWindowMouseMove += new EventHandler<MouseMoveEventArgs>(this.mapInfoEvents_MapWindowMouseMove);
-            this.Closing += new CancelEventHandler(this.MainWindow_Closing);
+            this._mapInfoEvents.SelectionChanged += this.mapInfoEvents_SelectionChanged;
+            this._mapInfoEvents.MapWindowMouseMove += this.mapInfoEvents_MapWindowMouseMove;
+            this.Closing += this.MainWindow_Closing;
             this.GetMapWindows();
             this.GetTables();
             // Both collections are filled before InitializeComponent because the combo box
@@ -275,9 +275,9 @@ namespace RegisterVector
             MainWindow.PanToolButton = this._mapInfoApplication.RegisterCustomTool(1702, 33, "-1", false);
             MainWindow.ZoomInToolButton = this._mapInfoApplication.RegisterCustomTool(1705, 33, "-1", false);
             MainWindow.ZoomOutToolButton = this._mapInfoApplication.RegisterCustomTool(1706, 33, "-1", false);
-            this.DropPointsCommand = new DelegateCommand(new Action<object>(this.DropPointsOnExecute), new Predicate<object>(this.ToolCanExecute));
+            this.DropPointsCommand = new DelegateCommand(this.DropPointsOnExecute, this.ToolCanExecute);
             MainWindow.DropPointsToolButton = this._mapInfoApplication.RegisterCustomTool(CommandAdapters.ViewToContractAdapter(this.DropPointsCommand), null, 34, "164", false);
-            this.SnapCommand = new DelegateCommand(new Action<object>(this.SnapOnExecute), new Predicate<object>(this.ToolCanExecute));
+            this.SnapCommand = new DelegateCommand(this.SnapOnExecute, this.ToolCanExecute);
             this.ButtonSnap.Command = (ICommand)CommandAdapters.ViewToContractAdapter(this.SnapCommand);
         }
 
@@ -870,8 +870,8 @@ namespace RegisterVector
         {
             // Host events are detached first, so none reach the window while its maps are being
             // closed.
-            this._mapInfoEvents.SelectionChanged -= new EventHandler<MapInfo.Types.SelectionChangedEventArgs>(this.mapInfoEvents_SelectionChanged);
-            this._mapInfoEvents.MapWindowMouseMove -= new EventHandler<MouseMoveEventArgs>(this.mapInfoEvents_MapWindowMouseMove);
+            this._mapInfoEvents.SelectionChanged -= this.mapInfoEvents_SelectionChanged;
+            this._mapInfoEvents.MapWindowMouseMove -= this.mapInfoEvents_MapWindowMouseMove;
             this._mapBasicApplication.CallMapBasicSubroutine("CallCleanup", this._mapBasicApplication.GetGlobalVariable("TempDirectoryPath").Value, this.ComboBoxSelectTable.SelectedIndex == -1 ? "" : this.ComboBoxSelectTable.SelectedItem.ToString());
             this._windowId = this.CloseWindow(this._windowId);
             this._referenceWindowId = this.CloseWindow(this._referenceWindowId);
