@@ -263,7 +263,6 @@ namespace RegisterVector
 
         private void GetTables()
         {
-            this._openTables = new ObservableCollection<string>();
             // This is the add-in's own collection, not a new one; MainWindow_Closing clears it.
             this._openTables = this._addIn.OpenTables;
             this._mapBasicApplication.CallMapBasicSubroutine("Table_Create");
@@ -320,8 +319,7 @@ namespace RegisterVector
         private void SnapOnExecute(object obj)
         {
             string onOff;
-            bool? isChecked = this.ButtonSnap.IsChecked;
-            if (isChecked == true)
+            if (this.ButtonSnap.IsChecked == true)
                 onOff = "On";
             else
                 onOff = "Off";
@@ -341,25 +339,24 @@ namespace RegisterVector
 
         private void DropPointsOnExecute(object obj)
         {
-            string mapBasicCommand1 = null;
+            string coordSysCommand = null;
             // _frontWindow is the last window the mouse moved over, and it decides whether a drop
             // belongs to the control map or the reference map.
             if (this._frontWindow == this._controlWindowId)
             {
-                mapBasicCommand1 = "Set CoordSys Window " + this._controlWindowId;
+                coordSysCommand = "Set CoordSys Window " + this._controlWindowId;
             }
             else
             {
                 if (this._frontWindow == this._referenceWindowId)
                 {
-                    string mapBasicCommand2 = string.Format("MapperInfo({0},17)", this._referenceWindowId);
-                    mapBasicCommand1 = "Set " + this._mapInfoApplication.EvalMapBasicCommand(mapBasicCommand2);
+                    coordSysCommand = "Set " + this._mapInfoApplication.EvalMapBasicCommand(string.Format("MapperInfo({0},17)", this._referenceWindowId));
                 }
             }
             // The coordinate system must be set before commandinfo is read, so the clicked point
             // comes back in the units of the map that was clicked. For the reference map, the
             // MapperInfo clause becomes a statement by prefixing "Set ".
-            this._mapInfoApplication.RunMapBasicCommand(mapBasicCommand1, true);
+            this._mapInfoApplication.RunMapBasicCommand(coordSysCommand, true);
             string xValue = this._mapInfoApplication.EvalMapBasicCommand("commandinfo(1)");
             string yValue = this._mapInfoApplication.EvalMapBasicCommand("commandinfo(2)");
             bool bIsControl;
@@ -481,8 +478,7 @@ namespace RegisterVector
             if (this.ComboBoxSelectMapWindow.SelectedItem is MyWindowInfo selectedItem)
             {
                 int windowId = selectedItem.WindowId;
-                string cmd1 = string.Format("WindowInfo({0}, 15)", windowId);
-                string mapObject = this._mapInfoApplication.EvalMapBasicCommand(cmd1);
+                string mapObject = this._mapInfoApplication.EvalMapBasicCommand(string.Format("WindowInfo({0}, 15)", windowId));
                 INativeHandleContract mapWindowHandle = this._mapInfoApplication.CreateUnattachedWindow(mapObject, out this._referenceWindowId);
                 // With no handle the method returns here, before the reference text boxes, Finish
                 // and the current tool are reset.
@@ -493,8 +489,7 @@ namespace RegisterVector
                 // statements. Those statements name no window, so they act on the front map
                 // window.
                 this._mapInfoApplication.RunMapBasicCommand(string.Format("Set Window {0} Front", this._referenceWindowId), true);
-                string cmd2 = string.Format("MapperInfo({0},17)", windowId);
-                string coordsysClause = this._mapInfoApplication.EvalMapBasicCommand(cmd2);
+                string coordsysClause = this._mapInfoApplication.EvalMapBasicCommand(string.Format("MapperInfo({0},17)", windowId));
                 // The raw clause is stored before the NonEarth check, so strDoc2CoordSys always
                 // gets MapperInfo's value, even when the point table is later built from
                 // CallGetBounds.
@@ -509,8 +504,7 @@ namespace RegisterVector
                     this._mapBasicApplication.GetGlobalVariable("g_strMapperCoord2").Value = coordsysClause;
                 // The point table is dropped and rebuilt in the reference map's coordinate system
                 // each time a window is chosen, and the counter restarts at zero to match.
-                string cmd3 = "Drop Map ref_bannus\nCreate Map for ref_bannus " + coordsysClause;
-                this._mapInfoApplication.RunMapBasicCommand(cmd3, true);
+                this._mapInfoApplication.RunMapBasicCommand("Drop Map ref_bannus\nCreate Map for ref_bannus " + coordsysClause, true);
                 this._refPointsDropped = 0;
                 this._mapInfoApplication.RunMapBasicCommand("Add Map layer ref_bannus\nset map layer 1 editable on\nset map layer 1 label auto on\nSet Map Layer 1 Label Font (\"Arial\",1,10,255)\nSet Map Layer 1 Display Global Global Symbol (35,255,18)", true);
             }
@@ -529,18 +523,15 @@ namespace RegisterVector
             object selectedItem = this.ComboBoxSelectTable.SelectedItem;
             if (selectedItem == null)
                 return;
-            string cmd1 = string.Format("Map From {0}", selectedItem);
-            INativeHandleContract mapWindowHandle = this._mapInfoApplication.CreateUnattachedWindow(cmd1, out this._controlWindowId);
+            INativeHandleContract mapWindowHandle = this._mapInfoApplication.CreateUnattachedWindow(string.Format("Map From {0}", selectedItem), out this._controlWindowId);
             if (mapWindowHandle == null)
                 return;
             this.MapperControl.Content = FrameworkElementAdapters.ContractToViewAdapter(mapWindowHandle);
             this._mapInfoApplication.RunMapBasicCommand(string.Format("Set Window {0} Front", this._controlWindowId), true);
-            string cmd2 = string.Format("MapperInfo({0}, 22)", this._controlWindowId);
-            string mapperCoord = this._mapInfoApplication.EvalMapBasicCommand(cmd2);
+            string mapperCoord = this._mapInfoApplication.EvalMapBasicCommand(string.Format("MapperInfo({0}, 22)", this._controlWindowId));
             // The control point table is rebuilt with the clause the new control window reports,
             // and its counter restarts at zero.
-            string cmd3 = "Drop Map cntr_bannus\nCreate Map for cntr_bannus " + mapperCoord;
-            this._mapInfoApplication.RunMapBasicCommand(cmd3, true);
+            this._mapInfoApplication.RunMapBasicCommand("Drop Map cntr_bannus\nCreate Map for cntr_bannus " + mapperCoord, true);
             this._cntrPointsDropped = 0;
             this._mapInfoApplication.RunMapBasicCommand("Add Map layer cntr_bannus\nset map layer 1 editable on\nset map layer 1 label auto on\nSet Map Layer 1 Label Font (\"Arial\",1,10,255)\nSet Map Layer 1 Display Global Global Symbol (35,255,18)", true);
             this.ClearControlTextBoxes();
@@ -571,8 +562,7 @@ namespace RegisterVector
             // reference X values, then with the reference Y values. The third passes the reference
             // pairs with the control Y values.
             this._mapBasicApplication.CallMapBasicSubroutine("CallCalc3Unknowns_1", ctrlX1, ctrlY1, ctrlX2, ctrlY2, ctrlX3, ctrlY3, refX1, refX2, refX3);
-            string str1 = this._mapBasicApplication.GetGlobalVariable("g_L_Valid").Value;
-            if (str1 == "F")
+            if (this._mapBasicApplication.GetGlobalVariable("g_L_Valid").Value == "F")
             {
                 this.DialogResult = false;
                 MessageBox.Show(Properties.Resources.FinishErrorMsg, Properties.Resources.FinishErrorTitle, MessageBoxButton.OK, MessageBoxImage.Exclamation);
@@ -580,8 +570,7 @@ namespace RegisterVector
                 return;
             }
             this._mapBasicApplication.CallMapBasicSubroutine("CallCalc3Unknowns_2", ctrlX1, ctrlY1, ctrlX2, ctrlY2, ctrlX3, ctrlY3, refY1, refY2, refY3);
-            string str2 = this._mapBasicApplication.GetGlobalVariable("g_L_Valid").Value;
-            if (str2 == "F")
+            if (this._mapBasicApplication.GetGlobalVariable("g_L_Valid").Value == "F")
             {
                 this.DialogResult = false;
                 MessageBox.Show(Properties.Resources.FinishErrorMsg, Properties.Resources.FinishErrorTitle, MessageBoxButton.OK, MessageBoxImage.Exclamation);
@@ -589,23 +578,22 @@ namespace RegisterVector
                 return;
             }
             this._mapBasicApplication.CallMapBasicSubroutine("CallCalc3Unknowns_3", refX1, refY1, refX2, refY2, refX3, refY3, ctrlY1, ctrlY2, ctrlY3);
-            string str3 = this._mapBasicApplication.GetGlobalVariable("g_L_Valid").Value;
-            if (str3 == "F")
+            if (this._mapBasicApplication.GetGlobalVariable("g_L_Valid").Value == "F")
             {
                 this.DialogResult = false;
                 MessageBox.Show(Properties.Resources.FinishErrorMsg, Properties.Resources.FinishErrorTitle, MessageBoxButton.OK, MessageBoxImage.Exclamation);
                 this.Close();
                 return;
             }
-            string str4 = this._mapBasicApplication.GetGlobalVariable("TempDirectoryPath").Value;
+            string tempDirectoryPath = this._mapBasicApplication.GetGlobalVariable("TempDirectoryPath").Value;
             // A missing table selection is passed as an empty string and a missing window
             // selection as "-1".
-            string str5 = this.ComboBoxSelectTable.SelectedIndex == -1 ? "" : this.ComboBoxSelectTable.SelectedItem.ToString();
+            string tableName = this.ComboBoxSelectTable.SelectedIndex == -1 ? "" : this.ComboBoxSelectTable.SelectedItem.ToString();
             MyWindowInfo selectedItem = this.ComboBoxSelectMapWindow.SelectedItem as MyWindowInfo;
-            string str6 = selectedItem == null ? "-1" : selectedItem.WindowId.ToString();
+            string windowId = selectedItem == null ? "-1" : selectedItem.WindowId.ToString();
             this.DialogResult = true;
             this.Hide();
-            this._mapBasicApplication.CallMapBasicSubroutine("FinishExecution", str4, str5, str6);
+            this._mapBasicApplication.CallMapBasicSubroutine("FinishExecution", tempDirectoryPath, tableName, windowId);
             this.Close();
         }
 
@@ -833,33 +821,31 @@ namespace RegisterVector
             if (!double.TryParse(strX, NumberStyles.Float, CultureInfo.InvariantCulture, out parsedX)
                 || !double.TryParse(strY, NumberStyles.Float, CultureInfo.InvariantCulture, out parsedY))
                 return;
-            string str;
+            string tableName;
             string pointsFld;
             if (isControl)
             {
-                str = "cntr_bannus";
+                tableName = "cntr_bannus";
                 pointsFld = "control_points";
             }
             else
             {
-                str = "ref_bannus";
+                tableName = "ref_bannus";
                 pointsFld = "reference_points";
             }
             // Layer 1 is made editable only for the update or insert and locked again afterwards.
             // Temp is closed so the next call can reuse the name.
             this._mapInfoApplication.RunMapBasicCommand("Set map layer 1 editable on", true);
-            this._mapInfoApplication.RunMapBasicCommand(string.Format("Select * from {0} where id = {1} into temp", str, pointNum), true);
+            this._mapInfoApplication.RunMapBasicCommand(string.Format("Select * from {0} where id = {1} into temp", tableName, pointNum), true);
             // TableInfo attribute 8 is the row count of the selection. A row with this id is
             // moved; otherwise a new row gets the point number in both pointsFld and id.
             if (Convert.ToUInt32(this._mapInfoApplication.EvalMapBasicCommand("TableInfo(\"temp\",8)")) != 0U)
             {
-                string mapBasicCommand = string.Format("update temp set obj = createpoint({0},{1})", strX, strY);
-                this._mapInfoApplication.RunMapBasicCommand(mapBasicCommand, true);
+                this._mapInfoApplication.RunMapBasicCommand(string.Format("update temp set obj = createpoint({0},{1})", strX, strY), true);
             }
             else
             {
-                string mapBasicCommand = string.Format("Insert into temp({0},id,obj) values ({1},{2},createpoint({3},{4}))", pointsFld, pointNum, pointNum, strX, strY);
-                this._mapInfoApplication.RunMapBasicCommand(mapBasicCommand, true);
+                this._mapInfoApplication.RunMapBasicCommand(string.Format("Insert into temp({0},id,obj) values ({1},{2},createpoint({3},{4}))", pointsFld, pointNum, pointNum, strX, strY), true);
             }
             this._mapInfoApplication.RunMapBasicCommand("Set map layer 1 label auto on offset 8", true);
             this._mapInfoApplication.RunMapBasicCommand("Set map layer 1 editable off", true);

@@ -38,11 +38,11 @@ namespace RegisterVector
                 return;
             }
 
-            var x = new MainWindow(MapInfoApplication, MapInfoEvent, this);
+            var mainWindow = new MainWindow(MapInfoApplication, MapInfoEvent, this);
             // Setting the host main window as owner keeps the dialog above MapInfo Pro and modal
             // to it.
-            var wih = new WindowInteropHelper(x) {Owner = MapInfoApplication.MainHwnd};
-            x.ShowDialog();
+            new WindowInteropHelper(mainWindow).Owner = MapInfoApplication.MainHwnd;
+            mainWindow.ShowDialog();
         }
 
         /// <summary>
